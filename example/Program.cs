@@ -67,7 +67,7 @@ namespace Example
                     var dynamicBone = bone.GetChild(i).GetComponent<DynamicBone>();
                     if (dynamicBone)
                     {
-                        Console.WriteLine($"    {bone.GetChild(i).name}: root {dynamicBone.m_Root.name}, update rate {dynamicBone.m_UpdateRate}, colliders on [{string.Join(", ", dynamicBone.m_Colliders.Select(collider => collider.gameObject.name))}]");
+                        Console.WriteLine($"    {bone.GetChild(i).name}: root {dynamicBone.m_Root.name}, damping {dynamicBone.m_Damping}, colliders on [{string.Join(", ", dynamicBone.m_Colliders.Select(collider => collider.gameObject.name))}]");
                     }
                 }
             }

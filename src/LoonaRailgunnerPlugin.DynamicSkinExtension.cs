@@ -206,7 +206,7 @@ namespace LoonaRailgunner
             /// <summary>
             /// Each Modification's m_Root must name the root bone inside its own prefab. A mismatch
             /// means that chain gets no physics. Unless noted, the strands share one profile:
-            /// update rate 0.2, elasticity 0.1, inertia 0.2, no gravity or force, and no axis
+            /// damping 0.2, elasticity 0.1, inertia 0.2, no gravity or force, and no axis
             /// freeze.
             /// </summary>
             private void InitializeDynamicBones()
@@ -216,7 +216,7 @@ namespace LoonaRailgunner
                  */
                 RG_LoonaEarLModification.dynamicBoneData = new DynamicBoneData(
                     "EarL",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.1f,                                               // m_Elasticity
                     null,                                               // m_ElasticityDistrib
@@ -235,10 +235,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>(),                                                        // dynamicBoneCollidersData
                     new List<string>(),                                 // m_Exclusions
                     DynamicBone.FreezeAxis.None                         // m_FreezeAxis
@@ -247,7 +247,7 @@ namespace LoonaRailgunner
                 // through the head.
                 RG_LoonaEarRModification.dynamicBoneData = new DynamicBoneData(
                     "EarR",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.1f,                                               // m_Elasticity
                     null,                                               // m_ElasticityDistrib
@@ -266,10 +266,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>(),                                                        // dynamicBoneCollidersData
                     new List<string>(),                                 // m_Exclusions
                     DynamicBone.FreezeAxis.None                         // m_FreezeAxis
@@ -280,7 +280,7 @@ namespace LoonaRailgunner
                 // means editing each copy.
                 RG_LoonaHair1_1Modification.dynamicBoneData = new DynamicBoneData(
                     "Hair1_1",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.1f,                                               // m_Elasticity
                     null,                                               // m_ElasticityDistrib
@@ -299,10 +299,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>()                                                        // dynamicBoneCollidersData
                     {
                         new DynamicBoneColliderData
@@ -320,7 +320,7 @@ namespace LoonaRailgunner
                     );
                 RG_LoonaHair2_1Modification.dynamicBoneData = new DynamicBoneData(
                     "Hair2_1",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.1f,                                               // m_Elasticity
                     null,                                               // m_ElasticityDistrib
@@ -339,10 +339,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>()                                                        // dynamicBoneCollidersData
                     {
                         new DynamicBoneColliderData
@@ -360,7 +360,7 @@ namespace LoonaRailgunner
                     );
                 RG_LoonaHair3_1Modification.dynamicBoneData = new DynamicBoneData(
                     "Hair3_1",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.1f,                                               // m_Elasticity
                     null,                                               // m_ElasticityDistrib
@@ -379,10 +379,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>()                                                        // dynamicBoneCollidersData
                     {
                         new DynamicBoneColliderData
@@ -400,7 +400,7 @@ namespace LoonaRailgunner
                     );
                 RG_LoonaHair4_1Modification.dynamicBoneData = new DynamicBoneData(
                     "Hair4_1",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.1f,                                               // m_Elasticity
                     null,                                               // m_ElasticityDistrib
@@ -419,10 +419,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>()                                                        // dynamicBoneCollidersData
                     {
                         new DynamicBoneColliderData
@@ -440,7 +440,7 @@ namespace LoonaRailgunner
                     );
                 RG_LoonaHair5_1Modification.dynamicBoneData = new DynamicBoneData(
                     "Hair5_1",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.1f,                                               // m_Elasticity
                     null,                                               // m_ElasticityDistrib
@@ -459,10 +459,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>()                                                        // dynamicBoneCollidersData
                     {
                         new DynamicBoneColliderData
@@ -480,7 +480,7 @@ namespace LoonaRailgunner
                     );
                 RG_LoonaHair6_1Modification.dynamicBoneData = new DynamicBoneData(
                     "Hair6_1",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.1f,                                               // m_Elasticity
                     null,                                               // m_ElasticityDistrib
@@ -499,10 +499,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>()                                                        // dynamicBoneCollidersData
                     {
                         new DynamicBoneColliderData
@@ -520,7 +520,7 @@ namespace LoonaRailgunner
                     );
                 RG_LoonaHair7_1Modification.dynamicBoneData = new DynamicBoneData(
                     "Hair7_1",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.1f,                                               // m_Elasticity
                     null,                                               // m_ElasticityDistrib
@@ -539,10 +539,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>()                                                        // dynamicBoneCollidersData
                     {
                         new DynamicBoneColliderData
@@ -560,7 +560,7 @@ namespace LoonaRailgunner
                     );
                 RG_LoonaHair8_1Modification.dynamicBoneData = new DynamicBoneData(
                     "Hair8_1",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.1f,                                               // m_Elasticity
                     null,                                               // m_ElasticityDistrib
@@ -579,10 +579,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>()                                                        // dynamicBoneCollidersData
                     {
                         new DynamicBoneColliderData
@@ -603,7 +603,7 @@ namespace LoonaRailgunner
                 // 0.65 to 0.15, giving 0.65 at the root and 0.15 at the tip.
                 RG_LoonaHair9_1Modification.dynamicBoneData = new DynamicBoneData(
                     "Hair9_1",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.05f,                                               // m_Elasticity
                     new AnimationCurve
@@ -631,10 +631,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>()                                                        // dynamicBoneCollidersData
                     {
                         new DynamicBoneColliderData
@@ -690,7 +690,7 @@ namespace LoonaRailgunner
                 // changed together to keep the strands behaving alike.
                 RG_LoonaHair10_1Modification.dynamicBoneData = new DynamicBoneData(
                     "Hair10_1",                                             // m_Root
-                    0.2f,                                               // m_UpdateRate
+                    0.2f,                                               // m_Damping
                     null,                                               // m_DampingDistrib
                     0.05f,                                               // m_Elasticity
                     new AnimationCurve
@@ -718,10 +718,10 @@ namespace LoonaRailgunner
                     null,                                               // m_InertDistrib
                     0f,                                                 // m_Radius
                     null,                                               // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>()                                                        // dynamicBoneCollidersData
                     {
                         new DynamicBoneColliderData
@@ -773,13 +773,13 @@ namespace LoonaRailgunner
                     new List<string>(),                                 // m_Exclusions
                     DynamicBone.FreezeAxis.None                         // m_FreezeAxis
                     );
-                // The tail uses its own profile. An update rate of 0.65 is higher than the
+                // The tail uses its own profile. A damping of 0.65 is higher than the
                 // strands' 0.2. Stiffness 0.25 falls to 0.125 at the tip. Inertia is 0, and a
                 // constant curve at 1 keeps the 0.15 particle radius along the whole chain. It
                 // collides only with pelvis and thighs, since it hangs from the pelvis.
                 RG_LoonaTail_1Modification.dynamicBoneData = new DynamicBoneData(
                     "Tail_1",                                             // m_Root
-                    0.65f,                                               // m_UpdateRate
+                    0.65f,                                               // m_Damping
                     new AnimationCurve
                     {
                         keys = new Keyframe[]
@@ -816,10 +816,10 @@ namespace LoonaRailgunner
                         postWrapMode = WrapMode.ClampForever,
                         preWrapMode = WrapMode.ClampForever,
                     },                                                  // m_RadiusDistrib
-                    0f,                                                 // m_Rotation
-                    new Vector3(0f, 0f, 0f),                            // m_Force
+                    0f,                                                 // m_EndLength
+                    new Vector3(0f, 0f, 0f),                            // m_EndOffset
                     new Vector3(0f, 0f, 0f),                            // m_Gravity
-                    new Vector3(0f, 0f, 0f),                            // m_Torque
+                    new Vector3(0f, 0f, 0f),                            // m_Force
                     new List<DynamicBoneColliderData>()                                                        // dynamicBoneCollidersData
                     {
                         new DynamicBoneColliderData

@@ -245,7 +245,7 @@ public class DynamicBone : MonoBehaviour
     }
 
     public Transform m_Root;
-    public float m_UpdateRate;
+    public float m_Damping;
     public AnimationCurve m_DampingDistrib;
     public float m_Elasticity;
     public AnimationCurve m_ElasticityDistrib;
@@ -255,10 +255,10 @@ public class DynamicBone : MonoBehaviour
     public AnimationCurve m_InertDistrib;
     public float m_Radius;
     public AnimationCurve m_RadiusDistrib;
-    public float m_Rotation;
-    public Vector3 m_Force;
+    public float m_EndLength;
+    public Vector3 m_EndOffset;
     public Vector3 m_Gravity;
-    public Vector3 m_Torque;
+    public Vector3 m_Force;
     public List<DynamicBoneCollider> m_Colliders = new List<DynamicBoneCollider>();
     public List<Transform> m_Exclusions = new List<Transform>();
     public FreezeAxis m_FreezeAxis;

@@ -149,7 +149,7 @@ namespace Tests
 
             var tail = DynamicBoneOf(world.Model, "Tail_1");
             Assert.Same(tail.transform, tail.m_Root);
-            Assert.Equal(0.65f, tail.m_UpdateRate);
+            Assert.Equal(0.65f, tail.m_Damping);
             Assert.Equal(0.15f, tail.m_Radius);
             Assert.Equal(new[] { "pelvis", "thigh.l", "thigh.r" }, ColliderBones(tail));
             Assert.Equal(new Vector3(0f, 0.12f, 0.075f), tail.m_Colliders[0].m_Center);

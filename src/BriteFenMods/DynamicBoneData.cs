@@ -36,7 +36,7 @@ namespace BriteFenMods.DynamicSkins
         /// The name of the bone in the prefab where the chain starts.
         /// </summary>
         public string m_Root;
-        public float m_UpdateRate;
+        public float m_Damping;
         public AnimationCurve m_DampingDistrib;
         public float m_Elasticity;
         public AnimationCurve m_ElasticityDistrib;
@@ -46,10 +46,10 @@ namespace BriteFenMods.DynamicSkins
         public AnimationCurve m_InertDistrib;
         public float m_Radius;
         public AnimationCurve m_RadiusDistrib;
-        public float m_Rotation;
-        public Vector3 m_Force;
+        public float m_EndLength;
+        public Vector3 m_EndOffset;
         public Vector3 m_Gravity;
-        public Vector3 m_Torque;
+        public Vector3 m_Force;
         public List<DynamicBoneColliderData> dynamicBoneCollidersData;
 
         /// <summary>
@@ -58,10 +58,10 @@ namespace BriteFenMods.DynamicSkins
         public List<string> m_Exclusions;
         public DynamicBone.FreezeAxis m_FreezeAxis;
 
-        public DynamicBoneData(string m_Root, float m_UpdateRate, AnimationCurve m_DampingDistrib, float m_Elasticity, AnimationCurve m_ElasticityDistrib, float m_Stiffness, AnimationCurve m_StiffnessDistrib, float m_Inert, AnimationCurve m_InertDistrib, float m_Radius, AnimationCurve m_RadiusDistrib, float m_Rotation, Vector3 m_Force, Vector3 m_Gravity, Vector3 m_Torque, List<DynamicBoneColliderData> dynamicBoneCollidersData, List<string> m_Exclusions, DynamicBone.FreezeAxis m_FreezeAxis)
+        public DynamicBoneData(string m_Root, float m_Damping, AnimationCurve m_DampingDistrib, float m_Elasticity, AnimationCurve m_ElasticityDistrib, float m_Stiffness, AnimationCurve m_StiffnessDistrib, float m_Inert, AnimationCurve m_InertDistrib, float m_Radius, AnimationCurve m_RadiusDistrib, float m_EndLength, Vector3 m_EndOffset, Vector3 m_Gravity, Vector3 m_Force, List<DynamicBoneColliderData> dynamicBoneCollidersData, List<string> m_Exclusions, DynamicBone.FreezeAxis m_FreezeAxis)
         {
             this.m_Root = m_Root;
-            this.m_UpdateRate = m_UpdateRate;
+            this.m_Damping = m_Damping;
             this.m_DampingDistrib = m_DampingDistrib;
             this.m_Elasticity = m_Elasticity;
             this.m_ElasticityDistrib = m_ElasticityDistrib;
@@ -71,10 +71,10 @@ namespace BriteFenMods.DynamicSkins
             this.m_InertDistrib = m_InertDistrib;
             this.m_Radius = m_Radius;
             this.m_RadiusDistrib = m_RadiusDistrib;
-            this.m_Rotation = m_Rotation;
-            this.m_Force = m_Force;
+            this.m_EndLength = m_EndLength;
+            this.m_EndOffset = m_EndOffset;
             this.m_Gravity = m_Gravity;
-            this.m_Torque = m_Torque;
+            this.m_Force = m_Force;
             this.dynamicBoneCollidersData = dynamicBoneCollidersData;
             this.m_Exclusions = m_Exclusions;
             this.m_FreezeAxis = m_FreezeAxis;

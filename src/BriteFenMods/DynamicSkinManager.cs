@@ -88,7 +88,7 @@ namespace BriteFenMods.DynamicSkins
             }
             var dynamicBone = copy.AddComponent<DynamicBone>();
             dynamicBone.m_Root = root;
-            dynamicBone.m_UpdateRate = data.m_UpdateRate;
+            dynamicBone.m_Damping = data.m_Damping;
             dynamicBone.m_DampingDistrib = data.m_DampingDistrib;
             dynamicBone.m_Elasticity = data.m_Elasticity;
             dynamicBone.m_ElasticityDistrib = data.m_ElasticityDistrib;
@@ -98,10 +98,10 @@ namespace BriteFenMods.DynamicSkins
             dynamicBone.m_InertDistrib = data.m_InertDistrib;
             dynamicBone.m_Radius = data.m_Radius;
             dynamicBone.m_RadiusDistrib = data.m_RadiusDistrib;
-            dynamicBone.m_Rotation = data.m_Rotation;
-            dynamicBone.m_Force = data.m_Force;
+            dynamicBone.m_EndLength = data.m_EndLength;
+            dynamicBone.m_EndOffset = data.m_EndOffset;
             dynamicBone.m_Gravity = data.m_Gravity;
-            dynamicBone.m_Torque = data.m_Torque;
+            dynamicBone.m_Force = data.m_Force;
             dynamicBone.m_FreezeAxis = data.m_FreezeAxis;
             dynamicBone.m_Exclusions = data.m_Exclusions.Select(name => FindTransform(copy, name)).Where(exclusion => exclusion).ToList();
             dynamicBone.m_Colliders = new List<DynamicBoneCollider>();
